@@ -1,0 +1,8 @@
+namespace Lantelin.Cloud.Lib.MsSql.Enums;
+
+public enum AuditInfoActionTypeEnum
+{
+    Insert = 1,
+    Update = 2,
+    Delete = 3
+}

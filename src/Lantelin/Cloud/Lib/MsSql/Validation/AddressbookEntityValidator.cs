@@ -1,0 +1,34 @@
+using CloudDAL.Adapter54.EntityClasses;
+using Lantelin.Cloud.Core.Extensions;
+using FluentValidation;
+
+namespace Lantelin.Cloud.Lib.MsSql.Validation;
+public class AddressbookEntityValidator : ValidationBase<AddressbookEntity>
+{
+    public AddressbookEntityValidator()
+    {
+        RuleFor(x => x.Email)
+            .EmailAddress().MaximumLength(250)
+            .WithName("E-postadress");
+
+        RuleFor(x => x.MobileNumber)
+            .MaximumLength(50)
+            .WithName("Mobilnummer");
+
+        RuleFor(x => x.OfficeNumber)
+            .MaximumLength(50)
+            .WithName("Kontorsnummer");
+
+        RuleFor(x => x.Name)
+            .NotEmpty().MaximumLength(250)
+            .WithName("Namn");
+
+        RuleFor(x => x.CustomerId)
+            .NotNull().GreaterThan(1)
+            .WithName("KundId");
+
+        RuleFor(x => x.AddressbookGroupId)
+            .NotNull().NotEqual(0)
+            .WithName("Grupp");
+    }
+}

@@ -1,0 +1,19 @@
+using CloudDAL.Adapter54.EntityClasses;
+using Lantelin.Cloud.Core.Extensions;
+using FluentValidation;
+
+namespace Lantelin.Cloud.Lib.MsSql.Validation;
+public class AddressbookGroupEntityValidator : ValidationBase<AddressbookGroupEntity>
+{
+    public AddressbookGroupEntityValidator()
+    {
+        RuleFor(x => x.Name)
+            .NotEmpty()
+            .MaximumLength(150)
+            .WithName("Namn");
+
+        RuleFor(x => x.CustomerId)
+            .NotNull().GreaterThan(1)
+            .WithName("KundId");
+    }
+}
