@@ -258,6 +258,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
     /// <summary>The EF Core model of every entity class in the assembly of the adapter.</summary>
     class EntityContext : DbContext
     {
+        static readonly FetchedMarker Marker = new();
         readonly string _database;
         readonly Assembly _entities;
 
@@ -269,7 +270,7 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
         }
 
         protected override void OnConfiguring(DbContextOptionsBuilder options) => options.UseSqlite(_database)
-            .UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking).AddInterceptors(new FetchedMarker());
+            .UseQueryTrackingBehavior(QueryTrackingBehavior.NoTracking).AddInterceptors(Marker);
 
         protected override void OnModelCreating(ModelBuilder model)
         {
