@@ -9,12 +9,16 @@ using Xunit;
 
 namespace Backend.Tests;
 
-public class AuditTrailTests
+public class AuditTrailTests : IDisposable
 {
+    readonly string _registered = RuntimeConfiguration.GetConnectionString(DataAccessAdapter.ConnectionStringKeyName);
+
     public AuditTrailTests()
     {
         RuntimeConfiguration.AddConnectionString(DataAccessAdapter.ConnectionStringKeyName, "Server=tcp:db.example;Initial Catalog=AuditTrailTests");
     }
+
+    public void Dispose() => RuntimeConfiguration.AddConnectionString(DataAccessAdapter.ConnectionStringKeyName, _registered);
 
     static Task<List<AuditInfoEntity>> AuditRows(string entityName) =>
         new LinqMetaData(new DataAccessAdapter()).GetQueryableForEntity<AuditInfoEntity>().Where(a => a.AffectedEntityName == entityName).OrderBy(a => a.AuditInfoId).ToListAsync();

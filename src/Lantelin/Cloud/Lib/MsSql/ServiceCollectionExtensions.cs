@@ -1,9 +1,7 @@
 using CloudDAL.Adapter54.DatabaseSpecific;
 using CloudDAL.Adapter54.HelperClasses;
-using Lantelin.Cloud.Common;
 using Lantelin.Cloud.Lib.MsSql.DTO.Admin;
 using Lantelin.Cloud.Lib.Mqtt;
-using Lantelin.Cloud.Units;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using SD.LLBLGen.Pro.DQE.SqlServer;

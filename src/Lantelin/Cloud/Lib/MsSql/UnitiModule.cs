@@ -1,9 +1,6 @@
 using CloudDAL.Adapter54.DatabaseSpecific;
 using CloudDTO.Admin;
-using CloudDTO.Admin.Enums;
-using CloudDAL.Adapter54.AdapterClasses;
 using CloudDAL.Adapter54.EntityClasses;
-using CloudDAL.Adapter54.FactoryClasses;
 using CloudDAL.Adapter54.HelperClasses;
 using Lantelin.Cloud.Core.Results;
 using SD.LLBLGen.Pro.ORMSupportClasses;
@@ -15,8 +12,6 @@ using CloudDAL.Adapter54.Linq;
 using SD.LLBLGen.Pro.LinqSupportClasses;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Localization;
-using SD.LLBLGen.Pro.QuerySpec;
-using CloudDAL.Adapter54.EntityClasses.Views;
 using System.Transactions;
 using System.Text.Json;
 using Lantelin.Cloud.Lib.Mqtt;
@@ -24,7 +19,6 @@ using FluentValidation;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using SD.LLBLGen.Pro.QuerySpec.Core;
 
 namespace Lantelin.Cloud.Lib.MsSql
 {

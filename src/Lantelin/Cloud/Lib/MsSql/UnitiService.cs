@@ -1,6 +1,5 @@
 using CloudDAL.Adapter54.DatabaseSpecific;
 using CloudDAL.Adapter54.EntityClasses;
-using CloudDAL.Adapter54.FactoryClasses;
 using CloudDAL.Adapter54.HelperClasses;
 using CloudDAL.Adapter54.Linq;
 using SD.LLBLGen.Pro.ORMSupportClasses;

@@ -1,5 +1,4 @@
 using CloudDAL.Adapter54.EntityClasses;
-using Lantelin.Cloud.Core.Extensions;
 using FluentValidation;
 
 namespace Lantelin.Cloud.Lib.MsSql.Validation;

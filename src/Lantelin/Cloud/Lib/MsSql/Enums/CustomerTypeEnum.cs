@@ -1,0 +1,6 @@
+namespace Lantelin.Cloud.Lib.MsSql.Enums;
+
+public enum CustomerTypeEnum
+{
+    Company = 1
+}
