@@ -24,16 +24,20 @@ public class RealTimeTests
         return received;
     }
 
-    /// <summary>Waits for the expected messages, then a little longer for any that should not come.</summary>
-    internal static List<string> Receive<T>(BlockingCollection<T> received, int count, Func<T, string> text)
+    /// <summary>
+    /// Waits for the expected messages (of one name, when it is given), then a little longer for
+    /// any that should not come.
+    /// </summary>
+    internal static List<string> Receive<T>(BlockingCollection<T> received, int count, Func<T, string> text, Func<T, bool> wanted = null)
     {
         var messages = new List<string>();
-        while (messages.Count < count && received.TryTake(out var item, 5000)) messages.Add(text(item));
-        if (received.TryTake(out var extra, 400)) messages.Add(text(extra));
+        while (messages.Count < count && received.TryTake(out var item, 5000)) if (wanted?.Invoke(item) != false) messages.Add(text(item));
+        if (received.TryTake(out var extra, 400) && wanted?.Invoke(extra) != false) messages.Add(text(extra));
         return messages;
     }
 
-    internal static List<string> Receive(BlockingCollection<Message> received, int count) => Receive(received, count, m => $"{m.Name} {m.Data}");
+    internal static List<string> Receive(BlockingCollection<Message> received, int count, object name = null) =>
+        Receive(received, count, m => $"{m.Name} {m.Data}", m => name == null || m.Name == name.ToString());
 
     [Fact]
     public void PayloadsReachAnotherClientWithTheKeysOfTheirAttributes()

@@ -120,7 +120,7 @@ public class ServiceTests
         Assert.Equal($"{{\"Id\":{customer.CustomerId},\"FieldId\":\"CustomerId\",\"Action\":\"Add\",\"ChangedBy\":null,\"Data\":null}}",
             Backend.MqttPayload("Entity/Add/CustomerEntity", customer.CustomerId));
         Assert.NotNull(Backend.MqttPayload("Entity/Update/CustomerEntity", customer.CustomerId));
-        var messages = RealTimeTests.Receive(ably, 2);
+        var messages = RealTimeTests.Receive(ably, 2, customer.CustomerId);
         Assert.Contains($"{customer.CustomerId} {{\"id\":{customer.CustomerId},\"fieldid\":\"CustomerId\",\"action\":\"Add\",\"changedby\":null,\"data\":null}}", messages);
         Assert.Contains(messages, m => m.Contains("\"action\":\"Update\""));
 
@@ -157,6 +157,18 @@ public class ServiceTests
         var failed = await Uniti.GetAll<CustomerEntity>(c => c.Name.GetHashCode() == 0);
         Assert.Equal(ResultType.Unexpected, failed.ResultType);
         Assert.Contains("could not be translated", failed.Message);
+    }
+
+    [Fact]
+    public async Task PagingOrdersFirstThenSkipsThenTakes()
+    {
+        foreach (var name in new[] { "E", "C", "A", "D", "B" }) await Backend.SavedCustomer(name, "page.example");
+        Expression<Func<CustomerEntity, bool>> page = c => c.DomainName == "page.example";
+
+        Assert.Equal(["B", "C"], (await Uniti.GetAllOrderBy(c => c.Name, page, MaxCount: 2, Skip: 1)).Data.Select(c => c.Name));
+        Assert.Equal(["D", "C"], (await Uniti.GetAllOrderBy(c => c.Name, page, MaxCount: 2, Skip: 1, Descending: true)).Data.Select(c => c.Name));
+        Assert.Equal(2, (await Uniti.GetAll(page, MaxCount: 2, Skip: 1)).Data.Count);
+        Assert.Equal(2, (await Uniti.GetAllInclude(page, MaxCount: 2, Skip: 1)).Data.Count);
     }
 
     [Fact]
@@ -219,6 +231,7 @@ public class ServiceTests
     public async Task EntityServiceSavesReadsAndDeletesByBillingSmsId()
     {
         var service = new EntityService<BillingSmsEntity>(Backend.Services.GetRequiredService<ILoggerFactory>());
+        var ably = RealTimeTests.Listen("BillingSmsEntity");
         var sms = new BillingSmsEntity();
 
         Assert.Equal(ResultType.OK, (await service.Save(sms)).ResultType);
@@ -227,6 +240,7 @@ public class ServiceTests
         Assert.Equal(ResultType.OK, (await service.Delete(sms.BillingSmsId)).ResultType);
         Assert.Null((await service.Get(s => s.BillingSmsId == sms.BillingSmsId)).Data);
         Assert.Equal(ResultType.Invalid, (await service.Save(null)).ResultType);
+        Assert.Equal([$"{sms.BillingSmsId} {{\"id\":-1,\"fieldid\":\"BillingSmsId\",\"action\":\"Delete\",\"changedby\":null,\"data\":null}}"], RealTimeTests.Receive(ably, 1));
     }
 
     [Fact]

@@ -122,7 +122,7 @@ namespace Lantelin.Cloud.Lib.MsSql
                 using var adapter = new DataAccessAdapter();
                 await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(BillingSmsFields.BillingSmsId.Equal(BillingSmsId))).ConfigureAwait(false);
 
-                CloudRealTime.Ably.Publish("T", BillingSmsId,
+                CloudRealTime.Ably.Publish(typeof(T).Name, BillingSmsId,
                     new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                         { Id = -1, FieldId = "BillingSmsId", Action = "Delete" });
             }

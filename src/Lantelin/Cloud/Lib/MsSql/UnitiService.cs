@@ -56,16 +56,16 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (withpath != null)
                         q = q.WithPath(withpath);
 
-                    if (MaxCount != null)
-                        q = q.Take(MaxCount.Value);
-
-                    if (Skip != null)
-                        q = q.Skip(Skip.Value);
-
                     if (!Descending && OrderBy != null)
                         q = q.OrderBy(OrderBy);
                     else if (Descending && OrderBy != null)
                         q = q.OrderByDescending(OrderBy);
+
+                    if (Skip != null)
+                        q = q.Skip(Skip.Value);
+
+                    if (MaxCount != null)
+                        q = q.Take(MaxCount.Value);
 
                     q = q.Cast<T>();
 
@@ -101,11 +101,11 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (withpath != null)
                         q = q.WithPath(withpath);
 
-                    if (MaxCount != null)
-                        q = q.Take(MaxCount.Value);
-
                     if (Skip != null)
                         q = q.Skip(Skip.Value);
+
+                    if (MaxCount != null)
+                        q = q.Take(MaxCount.Value);
 
                     if (fieldSpecifications != null)
                     {
@@ -147,11 +147,11 @@ namespace Lantelin.Cloud.Lib.MsSql
                         q = q.WithPath(withpath);
 
 
-                    if (MaxCount != null)
-                        q = q.Take(MaxCount.Value);
-
                     if (Skip != null)
                         q = q.Skip(Skip.Value);
+
+                    if (MaxCount != null)
+                        q = q.Take(MaxCount.Value);
 
 
 
