@@ -98,6 +98,12 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             field.IsChanged = true;
         }
 
+        public bool SetNewFieldValue(string fieldName, object value)
+        {
+            SetValue(value, fieldName);
+            return true;
+        }
+
         internal void MarkAsFetched()
         {
             _isNew = false;
@@ -229,10 +235,12 @@ namespace SD.LLBLGen.Pro.ORMSupportClasses
             return Task.FromResult(context.Database.ExecuteSqlRaw($"DELETE FROM \"{table}\" WHERE \"{filter.Field.Name}\" = {{0}}", filter.Value));
         }
 
-        public async Task<int> ExecuteSQLAsync(string sqlQuery)
+        public Task<int> ExecuteSQLAsync(string sqlQuery) => ExecuteSQLAsync(CancellationToken.None, sqlQuery);
+
+        public async Task<int> ExecuteSQLAsync(CancellationToken cancellationToken, string sqlQuery)
         {
             using var context = NewContext();
-            return await context.Database.ExecuteSqlRawAsync(sqlQuery);
+            return await context.Database.ExecuteSqlRawAsync(sqlQuery, cancellationToken);
         }
 
         public async Task<List<T>> FetchQueryAsync<T>(string sqlQuery)

@@ -188,6 +188,13 @@ public class ServiceTests
             Assert.Equal([1, 3], await Backend.AuditActions(customer, customer.CustomerId));
             Assert.NotNull(Backend.MqttPayload("Entity/Delete/CustomerEntity", customer.CustomerId));
         }
+
+        var buttons = new List<ButtonActionEntity>();
+        foreach (var serial in new[] { "DEL-1", "DEL-2", "DEL-3" }) buttons.Add((await Uniti.Save(new ButtonActionEntity { ButtonSerialNumber = serial })).Data);
+        Assert.Equal(ResultType.OK, (await Uniti.Delete(buttons[0])).ResultType);
+        Assert.Equal(ResultType.OK, (await Uniti.Delete<ButtonActionEntity>(b => b.ButtonSerialNumber == "DEL-2")).ResultType);
+        Assert.Equal(ResultType.OK, (await Uniti.DeleteAll<ButtonActionEntity>(b => b.ButtonSerialNumber.StartsWith("DEL-"))).ResultType);
+        Assert.False((await Uniti.Any<ButtonActionEntity>(b => b.ButtonSerialNumber.StartsWith("DEL-"))).Data);
     }
 
     [Fact]
@@ -218,9 +225,11 @@ public class ServiceTests
         Assert.Equal(2, (await UnitiModule.GetAll(both)).Data.Count);
         Assert.Equal(2, UnitiModule.GetAllSync(both).Data.Count);
 
-        Assert.Equal(ResultType.OK, (await UnitiModule.Delete<ReportEntity>(plain.ReportId)).ResultType);
-        Assert.Equal(ResultType.OK, (await UnitiModule.Delete(audited)).ResultType);
+        Assert.Equal(ResultType.OK, (await UnitiModule.Delete<ReportEntity>(plain.ReportId, WithAudit: true, ChangedBy: "carol")).ResultType);
+        Assert.Equal(ResultType.OK, (await UnitiModule.Delete(audited, WithAudit: true, ChangedBy: "carol")).ResultType);
         Assert.Empty((await UnitiModule.GetAll(both)).Data);
+        Assert.Equal([3], await Backend.AuditActions(plain, plain.ReportId));
+        Assert.Equal([1, 3], await Backend.AuditActions(audited, audited.ReportId));
         var messages = RealTimeTests.Receive(ably, 4);
         Assert.Contains($"{plain.ReportId} {{\"id\":-1,\"fieldid\":\"ReportId\",\"action\":\"Add\",\"changedby\":null,\"data\":null}}", messages);
         Assert.Contains($"{audited.ReportId} {{\"id\":-1,\"fieldid\":\"ReportId\",\"action\":\"Delete\",\"changedby\":null,\"data\":null}}", messages);
@@ -228,7 +237,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public async Task EntityServiceSavesReadsAndDeletesByBillingSmsId()
+    public async Task EntityServiceSavesReadsAndDeletesByKey()
     {
         var service = new EntityService<BillingSmsEntity>(Backend.Services.GetRequiredService<ILoggerFactory>());
         var ably = RealTimeTests.Listen("BillingSmsEntity");
@@ -241,6 +250,14 @@ public class ServiceTests
         Assert.Null((await service.Get(s => s.BillingSmsId == sms.BillingSmsId)).Data);
         Assert.Equal(ResultType.Invalid, (await service.Save(null)).ResultType);
         Assert.Equal([$"{sms.BillingSmsId} {{\"id\":-1,\"fieldid\":\"BillingSmsId\",\"action\":\"Delete\",\"changedby\":null,\"data\":null}}"], RealTimeTests.Receive(ably, 1));
+
+        var reports = new EntityService<ReportEntity>(Backend.Services.GetRequiredService<ILoggerFactory>());
+        var report = new ReportEntity { Range = "day" };
+        await reports.Save(report);
+        var reportAbly = RealTimeTests.Listen("ReportEntity");
+        Assert.Equal(ResultType.OK, (await reports.Delete(report.ReportId)).ResultType);
+        Assert.Null((await reports.Get(r => r.ReportId == report.ReportId)).Data);
+        Assert.Contains("\"fieldid\":\"ReportId\"", Assert.Single(RealTimeTests.Receive(reportAbly, 1, report.ReportId)));
     }
 
     [Fact]

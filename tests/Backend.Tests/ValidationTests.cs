@@ -37,11 +37,11 @@ public class ValidationTests
         await Check(new AddressEntityValidator(), new AddressEntity { PostalCode = "12345", Address1 = "Street 1", AddressType = 1 },
             new AddressEntity { PostalCode = "123", Address2 = Long, City = Long, Country = Long },
             "PostalCode", "Address1", "Address2", "City", "Country", "AddressType");
-        await Check(new AddressbookEntityValidator(), new AddressbookEntity { Name = "Ann", Email = "ann@acme.example", CustomerId = 2, AddressbookGroupId = 1 },
-            new AddressbookEntity { Email = "ann", MobileNumber = Long, OfficeNumber = Long, CustomerId = 1 },
+        await Check(new AddressbookEntityValidator(), new AddressbookEntity { Name = "Ann", Email = "ann@acme.example", CustomerId = 1, AddressbookGroupId = 1 },
+            new AddressbookEntity { Email = "ann", MobileNumber = Long, OfficeNumber = Long },
             "Email", "MobileNumber", "OfficeNumber", "Name", "CustomerId", "AddressbookGroupId");
-        await Check(new AddressbookGroupEntityValidator(), new AddressbookGroupEntity { Name = "Sales", CustomerId = 2 },
-            new AddressbookGroupEntity { Name = Long, CustomerId = 1 }, "Name", "CustomerId");
+        await Check(new AddressbookGroupEntityValidator(), new AddressbookGroupEntity { Name = "Sales", CustomerId = 1 },
+            new AddressbookGroupEntity { Name = Long }, "Name", "CustomerId");
         await Check(new BillingPrielistEntityValidator(), new BillingPricelistEntity { Name = "Standard" }, new BillingPricelistEntity(), "Name");
         await Check(new BillingRpsCountryPriceEntityValidator(), new BillingRpsCountryPriceEntity { Country = "SE", PriceType = 1, StartDate = DateTime.Today },
             new BillingRpsCountryPriceEntity { DestinationRegion = Long }, "Country", "PriceType", "DestinationRegion", "StartDate");

@@ -120,11 +120,12 @@ namespace Lantelin.Cloud.Lib.MsSql
             try
             {
                 using var adapter = new DataAccessAdapter();
-                await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(BillingSmsFields.BillingSmsId.Equal(BillingSmsId))).ConfigureAwait(false);
+                var pkField = Activator.CreateInstance<T>().Fields.PrimaryKeyFields.First();
+                await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(pkField.Equal(BillingSmsId))).ConfigureAwait(false);
 
                 CloudRealTime.Ably.Publish(typeof(T).Name, BillingSmsId,
                     new CloudRealTimeMessage.EntityUpdateRealTimeMessage
-                        { Id = -1, FieldId = "BillingSmsId", Action = "Delete" });
+                        { Id = -1, FieldId = pkField.Name, Action = "Delete" });
             }
             catch (Exception ex)
             {

@@ -189,12 +189,20 @@ namespace Lantelin.Cloud.Lib.MsSql
         {
             try
             {
-                using (DataAccessAdapter adapter = new DataAccessAdapter())
+                using (DataAccessAdapter adapter = WithAudit ? new AuditDataAdapter(ChangedBy) : new DataAccessAdapter())
                 {
                     IEntityField2 pkField = new T().Fields.PrimaryKeyFields.FirstOrDefault();
 
-                    await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(
-                        EqualOpPredicateProducers.Equal(pkField, Id))).ConfigureAwait(false);
+                    // The audit adapter refuses direct deletes, so an audited delete goes through the entity.
+                    if (WithAudit)
+                    {
+                        var item = new T();
+                        item.SetNewFieldValue(pkField.Name, Id);
+                        await adapter.DeleteEntityAsync(item).ConfigureAwait(false);
+                    }
+                    else
+                        await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(
+                            EqualOpPredicateProducers.Equal(pkField, Id))).ConfigureAwait(false);
 
                     if (PublishChange)
                         CloudRealTime.Ably.Publish(typeof(T).Name, Id, new CloudRealTimeMessage.EntityUpdateRealTimeMessage { Id = -1, FieldId = pkField.Name, Action = "Delete" }, true, -1);
@@ -218,12 +226,15 @@ namespace Lantelin.Cloud.Lib.MsSql
         {
             try
             {
-                using (DataAccessAdapter adapter = new DataAccessAdapter())
+                using (DataAccessAdapter adapter = WithAudit ? new AuditDataAdapter(ChangedBy) : new DataAccessAdapter())
                 {
                     IEntityField2 pkField = item.Fields.PrimaryKeyFields.FirstOrDefault();
 
-                    await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(
-                        EqualOpPredicateProducers.Equal(pkField, pkField.CurrentValue))).ConfigureAwait(false);
+                    if (WithAudit)
+                        await adapter.DeleteEntityAsync(item).ConfigureAwait(false);
+                    else
+                        await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(
+                            EqualOpPredicateProducers.Equal(pkField, pkField.CurrentValue))).ConfigureAwait(false);
 
                     if (PublishChange)
                         CloudRealTime.Ably.Publish(typeof(T).Name, pkField.CurrentValue, new CloudRealTimeMessage.EntityUpdateRealTimeMessage { Id = -1, FieldId = pkField.Name, Action = "Delete" }, true, -1);

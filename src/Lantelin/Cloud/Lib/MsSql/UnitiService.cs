@@ -363,6 +363,8 @@ namespace Lantelin.Cloud.Lib.MsSql
 
                    
                     bool success = await adapter.SaveEntityAsync(item, refreshAfterSave).ConfigureAwait(false);
+                    if (!success)
+                        return new UnexpectedResult<T>("Not saved");
 
                     if (PublishChange)
                     {
@@ -418,6 +420,8 @@ namespace Lantelin.Cloud.Lib.MsSql
                     var field = item.Fields.PrimaryKeyFields.FirstOrDefault();
 
                     bool success = adapter.SaveEntity(item, refreshAfterSave);
+                    if (!success)
+                        return new UnexpectedResult<T>("Not saved");
 
                     if (PublishChange)
                     {
@@ -471,7 +475,7 @@ namespace Lantelin.Cloud.Lib.MsSql
             using (var adapter = new DataAccessAdapter())
             {
                 adapter.CommandTimeOut = CommandTimeOut;
-                int rowsAffected = await adapter.ExecuteSQLAsync(sqlQuery);
+                int rowsAffected = await adapter.ExecuteSQLAsync(token, sqlQuery);
                 return new SuccessResult<int>(rowsAffected);
             }
         }
@@ -522,7 +526,7 @@ namespace Lantelin.Cloud.Lib.MsSql
             using (var adapter = new DataAccessAdapter())
             {
                 adapter.CommandTimeOut = 3600;
-                var results = await adapter.FetchQueryAsync<fragmentation>(@"SELECT object_name(object_id) AS 'Table', b.Name as 'Index', avg_fragmentation_in_percent AS PercentFragment, page_count AS NumPages FROM sys.dm_db_index_physical_stats(DB_ID('DBNAME'), NULL, NULL, NULL , 'LIMITED') A JOIN sys.sysindexes B ON B.id=a.object_id and b.indid=a.index_id WHERE avg_fragmentation_in_percent > 30 and index_id<>0 ORDER BY PercentFragment desc");
+                var results = await adapter.FetchQueryAsync<fragmentation>(@"SELECT object_name(object_id) AS 'Table', b.Name as 'Index', avg_fragmentation_in_percent AS PercentFragment, page_count AS NumPages FROM sys.dm_db_index_physical_stats(DB_ID(), NULL, NULL, NULL , 'LIMITED') A JOIN sys.sysindexes B ON B.id=a.object_id and b.indid=a.index_id WHERE avg_fragmentation_in_percent > 30 and index_id<>0 ORDER BY PercentFragment desc");
                 return new List<fragmentation>(results);
             }
         }
@@ -546,14 +550,14 @@ namespace Lantelin.Cloud.Lib.MsSql
                             _mqttClientService.PublishAsync($"{MqttPrefix}/Delete/{typeof(T).Name}",
                             JsonSerializer.Serialize(new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                             {
-                                Id = (int)field.CurrentValue,
+                                Id = field.CurrentValue as int? ?? -1,
                                 FieldId = field.Name,
                                 Action = "Delete"
                             }));
 
                             CloudRealTime.Ably.Publish(typeof(T).Name, field.CurrentValue, new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                             {
-                                Id = (int)field.CurrentValue,
+                                Id = field.CurrentValue as int? ?? -1,
                                 FieldId = field.Name,
                                 Action = "Delete"
                             });
@@ -603,14 +607,14 @@ namespace Lantelin.Cloud.Lib.MsSql
                             _mqttClientService.PublishAsync($"{MqttPrefix}/Delete/{typeof(T).Name}",
                             JsonSerializer.Serialize(new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                             {
-                                Id = (int)field.CurrentValue,
+                                Id = field.CurrentValue as int? ?? -1,
                                 FieldId = field.Name,
                                 Action = "Delete"
                             }));
 
                             CloudRealTime.Ably.Publish(typeof(T).Name, field.CurrentValue, new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                             {
-                                Id = (int)field.CurrentValue,
+                                Id = field.CurrentValue as int? ?? -1,
                                 FieldId = field.Name,
                                 Action = "Delete"
                             });
@@ -662,14 +666,14 @@ namespace Lantelin.Cloud.Lib.MsSql
                                 _mqttClientService.PublishAsync($"{MqttPrefix}/Delete/{typeof(T).Name}",
                                 JsonSerializer.Serialize(new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                                 {
-                                    Id = (int)field.CurrentValue,
+                                    Id = field.CurrentValue as int? ?? -1,
                                     FieldId = field.Name,
                                     Action = "Delete"
                                 }));
 
                                 CloudRealTime.Ably.Publish(typeof(T).Name, field.CurrentValue, new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                                 {
-                                    Id = (int)field.CurrentValue,
+                                    Id = field.CurrentValue as int? ?? -1,
                                     FieldId = field.Name,
                                     Action = "Delete"
                                 });

@@ -23,7 +23,7 @@ public class AddressbookEntityValidator : ValidationBase<AddressbookEntity>
             .WithName("Namn");
 
         RuleFor(x => x.CustomerId)
-            .NotNull().GreaterThan(1)
+            .NotNull().GreaterThan(0)
             .WithName("KundId");
 
         RuleFor(x => x.AddressbookGroupId)

@@ -12,7 +12,7 @@ public class AddressbookGroupEntityValidator : ValidationBase<AddressbookGroupEn
             .WithName("Namn");
 
         RuleFor(x => x.CustomerId)
-            .NotNull().GreaterThan(1)
+            .NotNull().GreaterThan(0)
             .WithName("KundId");
     }
 }
