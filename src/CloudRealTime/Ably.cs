@@ -334,13 +334,13 @@ namespace CloudRealTime
                     {
 
                         // Before publishing, registers a state handler that reconnects from any
-                        // down state and completes the task on Connected. It then starts a connect
-                        // and waits.
+                        // down state and completes the task on Connected. It then starts a connect,
+                        // waits, and removes the handler again.
                         if (Ably.Realtime.Connection.State != ConnectionState.Connected)
                         {
 
                             var task = new TaskCompletionSource<bool>();
-                            Ably.Realtime.Connection.On((state) =>
+                            Action<ConnectionStateChange> handler = (state) =>
                             {
 
 
@@ -360,9 +360,11 @@ namespace CloudRealTime
 
 
                                 }
-                            });
+                            };
+                            Ably.Realtime.Connection.On(handler);
                             Ably.Realtime.Connect();
                             await task.Task.ConfigureAwait(false);
+                            Ably.Realtime.Connection.Off(handler);
 
                         }
                         lock (_locker)
@@ -391,12 +393,13 @@ namespace CloudRealTime
 
                         var channel = Ably.Realtime.Channels.Get(MtS.channelname);
                         if (channel.State != ChannelState.Attached) await channel.AttachAsync();
-                        // Publish is not awaited, so its result is only logged in the callback and
-                        // the pause starts at once.
+                        // Publish is not awaited, so its result is only handled in the callback and
+                        // the pause starts at once. A failed send is no longer recorded as sent.
                         channel.Publish(MtS.name.ToString(), MtS.message, (success, error) =>
                         {
                             if (error != null)
                             {
+                                lock (_locker) Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == MtS.channelname && c.Name == MtS.name.ToString() && c.Message == MtS.message);
                                 Logger.Error("Unable to Publish message. Reason: " + error.Message);
                                 Logger.Error("channel status :" + channel.State.ToString() + " name:" + channel.Name);
                             }
@@ -411,6 +414,7 @@ namespace CloudRealTime
                     }
                     catch (Exception ex)
                     {
+                        lock (_locker) Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == MtS.channelname && c.Name == MtS.name?.ToString() && c.Message == MtS.message);
                         Logger.Error(ex, "Unable to publish message. Reason: " + ex.Message);
                        
                     }

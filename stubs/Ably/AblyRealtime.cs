@@ -82,6 +82,13 @@ namespace IO.Ably.Realtime
             lock (_handlers) _handlers.Add(handler);
         }
 
+        public void Off(Action<ConnectionStateChange> handler)
+        {
+            lock (_handlers) _handlers.Remove(handler);
+        }
+
+        public void Close() => SetState(ConnectionState.Closed);
+
         internal void SetState(ConnectionState state)
         {
             Action<ConnectionStateChange>[] handlers;

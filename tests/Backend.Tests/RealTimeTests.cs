@@ -108,6 +108,12 @@ public class RealTimeTests
     {
         Assert.True(await Ably.InitializeAsync().WaitAsync(TimeSpan.FromSeconds(5)));
         Assert.Equal(ConnectionState.Connected, Ably.Realtime.Connection.State);
+        var reconnect = Listen("reconnect");
+        Ably.Realtime.Connection.Close();
+        Ably.Publish("reconnect", "down", "{}");
+        Assert.Equal(["down {}"], Receive(reconnect, 1));
+        Ably.Realtime.Connection.Close();
+        Assert.Equal(ConnectionState.Closed, Ably.Realtime.Connection.State);
 
         Ably.Init(true);
         var channel = Ably.Realtime.Channels.Get("init");
