@@ -80,9 +80,8 @@ namespace CloudDAL.Adapter54.DatabaseSpecific
                 {
                     if (field.IsPrimaryKey)
                     {
-                        // With a composite key each key field overwrites this value, so only the
-                        // last key field is kept.
-                        auditInfoEntity.PrimaryKeyValue = field.CurrentValue.ToString();
+                        // With a composite key the key fields' values are joined with commas.
+                        auditInfoEntity.PrimaryKeyValue = (auditInfoEntity.PrimaryKeyValue == null ? "" : auditInfoEntity.PrimaryKeyValue + ",") + field.CurrentValue.ToString();
                         continue;
                     }
 
