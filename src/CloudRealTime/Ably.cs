@@ -133,20 +133,20 @@ namespace CloudRealTime
 
         public static async Task<IEnumerable<PresenceMessage>> PresenceGetList(string ChannelName)
         {
-           IRealtimeChannel _channel = Ably.Realtime.Channels.Get(ChannelName);
+           IRealtimeChannel channel = Ably.Realtime.Channels.Get(ChannelName);
        
 
            // Resolves with the channel's presence members once the request completes.
-           return   await _channel.Presence.GetAsync();
+           return   await channel.Presence.GetAsync();
 
 
         }
 
         public static async Task PresenceEnter( string ChannelName)
         {
-            IRealtimeChannel _channel = Ably.Realtime.Channels.Get(ChannelName);
+            IRealtimeChannel channel = Ably.Realtime.Channels.Get(ChannelName);
             // Enters presence for the fixed client id "EventMonitor" with no data.
-            await _channel.Presence.EnterClientAsync("EventMonitor", null);
+            await channel.Presence.EnterClientAsync("EventMonitor", null);
         }
 
 
@@ -327,7 +327,7 @@ namespace CloudRealTime
         {
 
             try {
-                foreach (var MtS in _packetQ.GetConsumingEnumerable())
+                foreach (var sendMessage in _packetQ.GetConsumingEnumerable())
                 {
 
                     try
@@ -372,41 +372,41 @@ namespace CloudRealTime
                             // Adds cacheMinutes to the current time, so the default -1 removes
                             // records older than one minute. A payload sent at time t therefore
                             // blocks the same text until t plus one minute.
-                            Ably.SentRealTimeMessage.RemoveAll(c => c.SendDateTime < DateTime.Now.AddMinutes(MtS.cacheMinutes));
-                            if (MtS.alwaysSend == false)
+                            Ably.SentRealTimeMessage.RemoveAll(c => c.SendDateTime < DateTime.Now.AddMinutes(sendMessage.cacheMinutes));
+                            if (sendMessage.alwaysSend == false)
                             {
                                 // Skips the item only when the channel, the name text and the
                                 // message all match. A null name makes ToString throw, and the
                                 // per-item catch logs that.
-                                var found = Ably.SentRealTimeMessage.FirstOrDefault(c => c.Channel == MtS.channelname && c.Name == MtS.name.ToString() && c.Message == MtS.message);
+                                var found = Ably.SentRealTimeMessage.FirstOrDefault(c => c.Channel == sendMessage.channelname && c.Name == sendMessage.name.ToString() && c.Message == sendMessage.message);
                                 if (found != null) continue;
                             }
                             
                             // Removing the old record first keeps one entry per pair. alwaysSend
                             // messages are recorded too, so they restart the one-minute window for
                             // later normal sends.
-                            Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == MtS.channelname && c.Name == MtS.name.ToString());
-                            Ably.SentRealTimeMessage.Add(new LastSendedMessage() { Channel = MtS.channelname, Name = MtS.name.ToString(), Message = MtS.message, SendDateTime = DateTime.Now });
+                            Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == sendMessage.channelname && c.Name == sendMessage.name.ToString());
+                            Ably.SentRealTimeMessage.Add(new LastSendedMessage() { Channel = sendMessage.channelname, Name = sendMessage.name.ToString(), Message = sendMessage.message, SendDateTime = DateTime.Now });
 
                         }
 
 
-                        var channel = Ably.Realtime.Channels.Get(MtS.channelname);
+                        var channel = Ably.Realtime.Channels.Get(sendMessage.channelname);
                         if (channel.State != ChannelState.Attached) await channel.AttachAsync();
                         // Publish is not awaited, so its result is only handled in the callback and
                         // the pause starts at once. A failed send is no longer recorded as sent.
-                        channel.Publish(MtS.name.ToString(), MtS.message, (success, error) =>
+                        channel.Publish(sendMessage.name.ToString(), sendMessage.message, (success, error) =>
                         {
                             if (error != null)
                             {
-                                lock (_locker) Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == MtS.channelname && c.Name == MtS.name.ToString() && c.Message == MtS.message);
+                                lock (_locker) Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == sendMessage.channelname && c.Name == sendMessage.name.ToString() && c.Message == sendMessage.message);
                                 Logger.Error("Unable to Publish message. Reason: " + error.Message);
                                 Logger.Error("channel status :" + channel.State.ToString() + " name:" + channel.Name);
                             }
                             else
                             {
                                 Logger.Trace("{0} Publish message OK", DateTime.Now.ToLongTimeString());
-                                Logger.Trace("Name {0} , Message {1}", MtS.name.ToString(), MtS.message);
+                                Logger.Trace("Name {0} , Message {1}", sendMessage.name.ToString(), sendMessage.message);
                             }
                         });
 
@@ -414,7 +414,7 @@ namespace CloudRealTime
                     }
                     catch (Exception ex)
                     {
-                        lock (_locker) Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == MtS.channelname && c.Name == MtS.name?.ToString() && c.Message == MtS.message);
+                        lock (_locker) Ably.SentRealTimeMessage.RemoveAll(c => c.Channel == sendMessage.channelname && c.Name == sendMessage.name?.ToString() && c.Message == sendMessage.message);
                         Logger.Error(ex, "Unable to publish message. Reason: " + ex.Message);
                        
                     }
