@@ -40,7 +40,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                         query = query.Where(predicate);
 
                     query = query.CacheResultset(120, typeof(T).Name);
-                    query = query.Cast<T>();
 
                     all = await query.ToListAsync();
                 }
@@ -74,7 +73,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                         query = query.Where(predicate);
 
                     query = query.CacheResultset(120, typeof(T).Name);
-                    query = query.Cast<T>();
 
                     item = await query.FirstOrDefaultAsync();
                 }
@@ -99,8 +97,6 @@ namespace Lantelin.Cloud.Lib.MsSql
             {
                 // Create a DataAccessAdapter, a typical ORMSupportClasses IDataAccessCore implementation.
                 using var adapter = new DataAccessAdapter();
-                // create a LinqMetaData object: 
-                var metaData = new LinqMetaData(adapter);
 
                 await adapter.SaveEntityAsync(item, true).ConfigureAwait(false);
             }

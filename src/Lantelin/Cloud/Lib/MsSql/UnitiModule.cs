@@ -48,8 +48,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (withpath != null)
                         query = query.WithPath(withpath);
 
-                    query = query.Cast<T>();
-
                     res = await query.ToListAsync();
                 }
             }
@@ -81,9 +79,7 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (withpath != null)
                         query = query.WithPath(withpath);
 
-                    var result = query.Cast<T>();
-
-                    list = result.ToList();
+                    list = query.ToList();
 
 
 
@@ -122,7 +118,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (withpath != null)
                         query = query.WithPath(withpath);
 
-                    query = query.Cast<T>();
                     res = await query.FirstOrDefaultAsync();
                 }
             }
@@ -151,23 +146,16 @@ namespace Lantelin.Cloud.Lib.MsSql
 
                 using (DataAccessAdapter adapter = WithAudit ? new AuditDataAdapter(ChangedBy) : new DataAccessAdapter())
                 {
-                    var metaData = new LinqMetaData(adapter);
-
                     string Action = "Add";
                     if (item.IsNew == false)
                         Action = "Update";
 
-                    IEntityField2 pkField = null;
-                    pkField = item.Fields.PrimaryKeyFields.FirstOrDefault();
+                    IEntityField2 pkField = item.Fields.PrimaryKeyFields.FirstOrDefault();
 
                     await adapter.SaveEntityAsync(item, refreshAfterSave).ConfigureAwait(false);
                     
                     if (PublishChange)
                         CloudRealTime.Ably.Publish(typeof(T).Name, pkField.CurrentValue, new CloudRealTimeMessage.EntityUpdateRealTimeMessage { Id = -1, FieldId = pkField.Name, Action = Action }, true, -1);
-                    
-                    metaData = null;
-                    Action = null;
-                    pkField = null;
                 }
                 
                 CacheController.PurgeResultsets(typeof(T).Name);
@@ -206,8 +194,6 @@ namespace Lantelin.Cloud.Lib.MsSql
 
                     if (PublishChange)
                         CloudRealTime.Ably.Publish(typeof(T).Name, Id, new CloudRealTimeMessage.EntityUpdateRealTimeMessage { Id = -1, FieldId = pkField.Name, Action = "Delete" }, true, -1);
-                    
-                    pkField = null;
 
                 }
                 SD.LLBLGen.Pro.ORMSupportClasses.CacheController.PurgeResultsets(typeof(T).Name);
@@ -238,8 +224,6 @@ namespace Lantelin.Cloud.Lib.MsSql
 
                     if (PublishChange)
                         CloudRealTime.Ably.Publish(typeof(T).Name, pkField.CurrentValue, new CloudRealTimeMessage.EntityUpdateRealTimeMessage { Id = -1, FieldId = pkField.Name, Action = "Delete" }, true, -1);
-                    
-                    pkField = null;
                 }
                 CacheController.PurgeResultsets(typeof(T).Name);
                 return new SuccessCommand<T>();

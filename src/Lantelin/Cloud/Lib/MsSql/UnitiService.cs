@@ -67,8 +67,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (MaxCount != null)
                         q = q.Take(MaxCount.Value);
 
-                    q = q.Cast<T>();
-
                     Entities = await q.ToListAsync();
                 }
 
@@ -111,7 +109,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                     {
                         q = q.IncludeFields(fieldSpecifications);
                     }
-                    q = q.Cast<T>();
 
                     Entities = await q.ToListAsync();
                 }
@@ -155,8 +152,6 @@ namespace Lantelin.Cloud.Lib.MsSql
 
 
 
-                    q = q.Cast<T>();
-
                     Entities = await q.ToListAsync();
                 }
 
@@ -190,8 +185,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (withpath != null)
                         q = q.WithPath(withpath);
 
-                    q = q.Cast<T>();
-
                     Entities = q.ToList();
                 }
 
@@ -220,8 +213,6 @@ namespace Lantelin.Cloud.Lib.MsSql
 
                     if (withpath != null)
                         q = q.WithPath(withpath);
-
-                    q = q.Cast<T>();
 
                     Entity = await q.FirstOrDefaultAsync();
                 }
@@ -353,7 +344,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                 using (var adapter = WithAudit ? new AuditDataAdapter(ChangedBy) : new DataAccessAdapter())
                 {
                     adapter.CommandTimeOut = 240;
-                    var metaData = new LinqMetaData(adapter);
 
                     var EntityMode = "Add";
                     if(!item.IsNew)
@@ -411,7 +401,6 @@ namespace Lantelin.Cloud.Lib.MsSql
                 using (var adapter = WithAudit ? new AuditDataAdapter(ChangedBy) : new DataAccessAdapter())
                 {
                     adapter.CommandTimeOut = 240;
-                    var metaData = new LinqMetaData(adapter);
 
                     var EntityMode = "Add";
                     if (!item.IsNew)
@@ -543,7 +532,7 @@ namespace Lantelin.Cloud.Lib.MsSql
                     {
                         var field = item.Fields.PrimaryKeyFields.FirstOrDefault();
 
-                        bool success = await adapter.DeleteEntityAsync(item).ConfigureAwait(false);
+                        await adapter.DeleteEntityAsync(item).ConfigureAwait(false);
 
                         if (PublishChange)
                         {
@@ -592,15 +581,13 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (predicate != null)
                         q = q.Where(predicate);
 
-                    q = q.Cast<T>();
-
 
                     var item = await q.FirstOrDefaultAsync();
 
                     if (item != null)
                     {
                         var field = item.Fields.PrimaryKeyFields.FirstOrDefault();
-                        bool success = await adapter.DeleteEntityAsync(item).ConfigureAwait(false);
+                        await adapter.DeleteEntityAsync(item).ConfigureAwait(false);
 
                         if (PublishChange)
                         {
@@ -649,14 +636,12 @@ namespace Lantelin.Cloud.Lib.MsSql
                     if (predicate != null)
                         q = q.Where(predicate);
 
-                    q = q.Cast<T>();
-
                     var item = await q.ExecuteAsync<EntityCollection<T>>();
 
                     if (item != null)
                     {
 
-                        var success = await adapter.DeleteEntityCollectionAsync(item).ConfigureAwait(false);
+                        await adapter.DeleteEntityCollectionAsync(item).ConfigureAwait(false);
 
                         if (PublishChange)
                         {
