@@ -111,15 +111,15 @@ namespace Lantelin.Cloud.Lib.MsSql
             return new SuccessResult<T>(item);
         }
 
-        public async Task<Result<T>> Delete(int BillingSmsId)
+        public async Task<Result<T>> Delete(int Id)
         {
             try
             {
                 using var adapter = new DataAccessAdapter();
                 var pkField = Activator.CreateInstance<T>().Fields.PrimaryKeyFields.First();
-                await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(pkField.Equal(BillingSmsId))).ConfigureAwait(false);
+                await adapter.DeleteEntitiesDirectlyAsync(typeof(T), new RelationPredicateBucket(pkField.Equal(Id))).ConfigureAwait(false);
 
-                CloudRealTime.Ably.Publish(typeof(T).Name, BillingSmsId,
+                CloudRealTime.Ably.Publish(typeof(T).Name, Id,
                     new CloudRealTimeMessage.EntityUpdateRealTimeMessage
                         { Id = -1, FieldId = pkField.Name, Action = "Delete" });
             }

@@ -30,7 +30,7 @@ public static class ServiceCollectionExtensions
     {
         AddConfig();
             
-        // CloudRealTime
+        // MQTT
         services.AddMqttClient();
 
         // CacheController

@@ -39,12 +39,12 @@ namespace Lantelin.Cloud.Lib.MsSql.DTO.Admin
 
 		public async Task<Result<CloudDTO.Admin.DtoClasses.ButtonAction>> Get(string ButtonSerialNumber)
 		{
-			CloudDTO.Admin.DtoClasses.ButtonAction entitie;
+			CloudDTO.Admin.DtoClasses.ButtonAction entity;
 			try
 			{
 				using var adapter = new DataAccessAdapter();
 				var metaData = new LinqMetaData(adapter);
-				entitie = await metaData.ButtonAction.Where(u => u.ButtonSerialNumber == ButtonSerialNumber).ProjectToButtonAction().CacheResultset(120, this.GetType().Name).FirstOrDefaultAsync();
+				entity = await metaData.ButtonAction.Where(u => u.ButtonSerialNumber == ButtonSerialNumber).ProjectToButtonAction().CacheResultset(120, this.GetType().Name).FirstOrDefaultAsync();
 
 			}
 			catch (System.Exception e)
@@ -53,7 +53,7 @@ namespace Lantelin.Cloud.Lib.MsSql.DTO.Admin
 				return new UnexpectedResult<CloudDTO.Admin.DtoClasses.ButtonAction>();
 			}
 
-			return new SuccessResult<CloudDTO.Admin.DtoClasses.ButtonAction>(entitie);
+			return new SuccessResult<CloudDTO.Admin.DtoClasses.ButtonAction>(entity);
 		}
 
 
